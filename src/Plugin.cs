@@ -53,7 +53,7 @@ namespace SolreTec.AndvaranautEnchanting
             harmony = new Harmony(Guid);
             harmony.PatchAll();
         }
-        void OnDestroy() { if (harmony != null) harmony.UnpatchSelf(); }
+        void OnDestroy() { if (harmony != null) harmony.UnpatchAll(harmony.Id); }
         void Update()
         {
             // Unscaled time keeps the once-per-second check running while game time is paused or
