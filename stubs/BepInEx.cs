@@ -11,7 +11,7 @@ namespace BepInEx
         public BepInDependency(string guid, string minimumVersion) { }
     }
 
-    public class BaseUnityPlugin : UnityEngine.MonoBehaviour { protected Logging.ManualLogSource Logger => new Logging.ManualLogSource(); }
+    public class BaseUnityPlugin : UnityEngine.MonoBehaviour { protected Logging.ManualLogSource Logger { get; } = new Logging.ManualLogSource(); }
 }
 
 namespace BepInEx.Logging
