@@ -82,7 +82,7 @@ namespace SolreTec.AndvaranautEnchanting
             static IEnumerable<MethodBase> TargetMethods()
             {
                 return typeof(ItemDataExtensions).GetMethods(BindingFlags.Static | BindingFlags.Public)
-                    .Where(m => (m.Name == "IsMagic" || m.Name == "CanBeDisenchanted" || m.Name == "CanBeAugmented" || m.Name == "CanBeRunified") && m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(ItemDrop.ItemData)).Cast<MethodBase>();
+                    .Where(m => (m.Name == "IsMagic" || m.Name == "CanBeDisenchanted" || m.Name == "CanBeAugmented" || m.Name == "CanBeRunified") && m.GetParameters().Length > 0 && m.GetParameters()[0].ParameterType == typeof(ItemDrop.ItemData));
             }
             /// <summary>
             /// Runs before each query so it sees the ring without its marker effect.
