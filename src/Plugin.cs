@@ -140,8 +140,7 @@ namespace SolreTec.AndvaranautEnchanting
                 var raw = MagicItemData.RawOf(item);
                 // A JSON round trip gives a separate copy, so the item's live magic data is
                 // untouched until the final save.
-                var copyText = JsonConvert.SerializeObject(magic);
-                var copy = JsonConvert.DeserializeObject<MagicItem>(copyText);
+                var copy = JsonConvert.DeserializeObject<MagicItem>(JsonConvert.SerializeObject(magic));
                 // Throwing sends this case to the catch below, which logs it; finally still clears
                 // the guard.
                 if (copy == null) throw new InvalidOperationException("Cannot copy ring enchantments");
